@@ -69,7 +69,7 @@ namespace BuildResourcesList
 
                     if (isOk)
                     {
-                        var configFilePath = p.Replace(configPath, "").Replace("\\", "/");
+                        var configFilePath = p.Substring(configPath.Length).Replace("\\", "/");
                         int len;
                         // Each line is "path<TAB>md5<TAB>size", with the MD5 as 32 lowercase hex
                         // characters and the size in bytes.
@@ -82,9 +82,10 @@ namespace BuildResourcesList
                 String[] dics = Directory.GetDirectories(path);
                 foreach (String p in dics)
                 {
-                    // Skips any folder whose full path has a segment starting with a dot,
-                    // including its whole subtree.
-                    if (!p.StartsWith(".") && !p.Contains("/.") && !p.Contains("\\."))
+                    // Skips any folder whose path below the source folder has a segment starting
+                    // with a dot, including its whole subtree.
+                    String dic = p.Substring(configPath.Length);
+                    if (!dic.StartsWith(".") && !dic.Contains("/.") && !dic.Contains("\\."))
                         ForeachFile(configPath, p, sb);
                 }
             }
@@ -101,7 +102,7 @@ namespace BuildResourcesList
             // array can hold.
             byte[] dt = File.ReadAllBytes(fpath);
             fileSize = dt.Length;
-            MD5CryptoServiceProvider md5CSP = new MD5CryptoServiceProvider();
+            using MD5CryptoServiceProvider md5CSP = new MD5CryptoServiceProvider();
             byte[] datas = md5CSP.ComputeHash(dt);
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < datas.Length; i++)

@@ -10,9 +10,9 @@ namespace BuildResourcesList.Tests
     public class ProgramTests
     {
         // Runs the built program beside this test, so it reads its own BuildResourcesList.dll.config.
-        static string Run(params string[] args)
+        static string Run(string workingDirectory, params string[] args)
         {
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, WorkingDirectory = workingDirectory };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "BuildResourcesList.dll"));
             foreach (var arg in args)
                 start.ArgumentList.Add(arg);
@@ -52,10 +52,14 @@ namespace BuildResourcesList.Tests
             Write(folder, ".git/d.txt", "hidden");
             Write(folder, "files.txt", "old manifest");
 
-            Run(folder, "files.txt");
+            // "." is the source folder given relative to the folder the program runs in.
+            foreach (string root in new[] { folder, "." })
+            {
+                Run(folder, root, "files.txt");
 
-            var lines = File.ReadAllLines(Path.Combine(folder, "files.txt"));
-            Assert.Equal(expected.Select(l => "/" + l).OrderBy(l => l), lines.OrderBy(l => l));
+                var lines = File.ReadAllLines(Path.Combine(folder, "files.txt"));
+                Assert.Equal(expected.Select(l => "/" + l).OrderBy(l => l), lines.OrderBy(l => l));
+            }
             Directory.Delete(folder, true);
         }
 
@@ -63,9 +67,9 @@ namespace BuildResourcesList.Tests
         public void RejectsBadArgumentsAndMissingFolder()
         {
             string folder = NewFolder();
-            Assert.Contains("参数不正确", Run(folder));
+            Assert.Contains("参数不正确", Run(folder, folder));
             string missing = Path.Combine(folder, "missing");
-            Assert.Contains("源路径不正确", Run(missing, "files.txt"));
+            Assert.Contains("源路径不正确", Run(folder, missing, "files.txt"));
             Assert.Empty(Directory.GetFileSystemEntries(folder));
             Directory.Delete(folder, true);
         }
