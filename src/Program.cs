@@ -49,8 +49,8 @@ namespace BuildResourcesList
         {
             try
             {
-                String[] currentPath = Directory.GetFiles(path);
-                foreach (String p in currentPath)
+                String[] files = Directory.GetFiles(path);
+                foreach (String p in files)
                 {
                     bool isOk = true;
                     if (p.Contains("."))
@@ -73,9 +73,9 @@ namespace BuildResourcesList
                         int len;
                         // Each line is "path<TAB>md5<TAB>size", with the MD5 as 32 lowercase hex
                         // characters and the size in bytes.
-                        var configFile = configFilePath + "\t" + ReadFileToMd5(p, out len) + "\t" + len;
-                        sb.AppendLine(configFile);
-                        Console.WriteLine(configFile + "\n");
+                        var line = configFilePath + "\t" + ReadFileToMd5(p, out len) + "\t" + len;
+                        sb.AppendLine(line);
+                        Console.WriteLine(line + "\n");
                     }
                 }
 
